@@ -1,4 +1,3 @@
-using BrightIdeasSoftware;
 using Rapr.Lang;
 using Rapr.Utils;
 using System;
