@@ -11,8 +11,10 @@ namespace Rapr.Tests
 {
     public sealed class DriverDetailsPanelTests : IDisposable
     {
+        const int WmMouseMove = 0x0200;
         const int WmLeftButtonDown = 0x0201;
         const int WmLeftButtonUp = 0x0202;
+        const int WmMouseLeave = 0x02A3;
         const int MkLeftButton = 0x0001;
         const int MkControl = 0x0008;
 
@@ -171,10 +173,10 @@ namespace Rapr.Tests
             var toolTip = (ToolTip)typeof(DriverDetailsPanel).GetField("toolTip", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
             Point folder = FolderPoint();
 
-            Send(0x0200, 0, folder);
+            Send(WmMouseMove, 0, folder);
             Assert.Equal(Language.Details_Folder_Open_Hint, toolTip.GetToolTip(content));
 
-            Send(0x02A3, 0, folder);
+            Send(WmMouseLeave, 0, folder);
             Assert.Equal(string.Empty, toolTip.GetToolTip(content));
         }
 
