@@ -63,9 +63,10 @@ namespace Rapr.Example
                 list.SelectedItems.Count > 0 ? (DriverStoreEntry)list.SelectedItems[0].Tag : null, insights);
             dark.CheckedChanged += (sender, e) =>
             {
+                var palette = new ThemePalette(dark.Checked, SystemInformation.HighContrast);
                 panel.BackColor = dark.Checked ? Color.FromArgb(32, 32, 32) : SystemColors.Control;
-                panel.ForeColor = dark.Checked ? Color.FromArgb(241, 241, 241) : SystemColors.ControlText;
-                panel.ApplyTheme(new ThemePalette(dark.Checked, SystemInformation.HighContrast));
+                panel.ForeColor = dark.Checked ? palette.TextColor : SystemColors.ControlText;
+                panel.ApplyTheme(palette);
             };
             panel.FolderClicked += (sender, e) => Console.WriteLine("Folder: " + panel.Entry.DriverFolderLocation);
             form.Controls.Add(panel);
