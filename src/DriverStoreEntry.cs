@@ -45,11 +45,6 @@ namespace Rapr.Utils
 
         public static string GetBytesReadable(long bytes)
         {
-            if (bytes < 1024)
-            {
-                return bytes.ToString(CultureInfo.CurrentCulture) + " " + SizeUnits[0];
-            }
-
             // Units are 1024-based; the value keeps at most two decimals.
             double value = bytes;
             int unit = 0;
